@@ -1,0 +1,9 @@
+using System.Security.Cryptography;
+
+using UnityEngine;
+
+
+public class GoogleReceiptData{
+	public string json;
+	public string signature;
+}
