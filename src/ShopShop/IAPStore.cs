@@ -124,6 +124,7 @@ namespace ShopShop
 		{
 			Debug.Log("Store Init Success Retrieving product Info");
 			IsInitialized = true;
+			ApplySaved(((DataManagerMobile)db).getTransactions());
 			if(OnInitComplete != null) OnInitComplete();
 		}
 

@@ -1,0 +1,8 @@
+namespace ShopShop
+{
+	public interface IProduct
+	{
+		string GetProductID();
+		bool GetConsumable();
+	}
+}

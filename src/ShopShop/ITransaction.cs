@@ -1,0 +1,9 @@
+namespace ShopShop
+{
+	public interface ITransaction
+	{
+		string GetProductID();
+		string GetReceipt();
+		string GetTransactionID();
+	}
+}
