@@ -59,12 +59,12 @@ namespace ShopShop
 			get{ return Strategy.products; }
 		}
 
-		internal static IProduct GetProduct (string v)
+		internal static IProduct GetProduct (string productID)
 		{
 			if(Products == null) return null;
 			foreach(var ip in Products)
 			{
-				if(ip.GetProductID() == v)
+				if(ip.GetProductID() == productID)
 				{
 					return ip;
 				}
@@ -74,17 +74,17 @@ namespace ShopShop
 			foreach(var ip in Products)
 			{
 				i = Products.IndexOf(ip);
-				if(ip.GetProductID() == v)
+				if(ip.GetProductID() == productID)
 				{
 					return ip;
 				}
 
-				if(_settings.AppleProducts != null && _settings.AppleProducts.Count() > i && v == _settings.AppleProducts[i].ProductID)
+				if(_settings.AppleProducts != null && _settings.AppleProducts.Count() > i && productID == _settings.AppleProducts[i].ProductID)
 				{
 					return ip;
 				}
 
-				if(_settings.GoogleProducts != null && _settings.GoogleProducts.Count() > i && v == _settings.GoogleProducts[i].ProductID)
+				if(_settings.GoogleProducts != null && _settings.GoogleProducts.Count() > i && productID == _settings.GoogleProducts[i].ProductID)
 				{
 					return ip;
 				}
