@@ -26,7 +26,7 @@ public class SupportSend
 
 		DataManagerMobile db = (DataManagerMobile)DataManager.GetInstance();
 
-		SupportSend.supportMessageSend supportSend = new SupportSend.supportMessageSend();
+		supportMessageSend supportSend = new supportMessageSend();
 		supportSend.platform = Application.platform.ToString();
 		supportSend.gameVersion = Main.BUILD_ID;
 		supportSend.IAPTransactions = new List<string>();
@@ -71,8 +71,7 @@ public class SupportSend
 		}
 
 		byte[] encrypted = EncryptStringToBytes(jsonString, key, iv);
-		string roundtrip = Convert.ToBase64String(encrypted);
-		db.sendSupport(roundtrip);
+		db.sendSupport(Convert.ToBase64String(encrypted));
 	}
 
 	public static bool IsBitSet(byte[] bitarray, int index)

@@ -24,7 +24,7 @@ namespace ShopShop{
 		public System.Action OnRestoreFailed;
 
 
-		public List<ShopShop.IProduct> products = new List<IProduct>();
+		public List<IProduct> products = new List<IProduct>();
 		public List<ITransaction> transactions = new List<ITransaction>();
 
 		public abstract void Init();

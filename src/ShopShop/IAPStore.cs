@@ -233,7 +233,7 @@ namespace ShopShop
 			foreach(DBEntities.IOSTransaction t in transactions)
 			{
 				Debug.Log("Getting to applying saved transactions...");
-				var status = ((StrategyUnityIAP)Strategy).GetPurchaseStatus(t.type, t.Receipt, t.TransactionID, UnityEngine.Purchasing.ProductType.NonConsumable);
+				var status = ((StrategyUnityIAP)Strategy).GetPurchaseStatus(t.type, t.Receipt, t.TransactionID, ProductType.NonConsumable);
 				Debug.Log(status);
 				if(status == PurchaseProcessingResult.Complete)
 				{
